@@ -1,5 +1,4 @@
 using Daldevel.RemoteDesktopManager.Business;
-using PasswordManagerAccess.LastPass;
 using RemoteDesktopManager.AddOn;
 
 namespace Daldevel.RemoteDesktopManager.Managers

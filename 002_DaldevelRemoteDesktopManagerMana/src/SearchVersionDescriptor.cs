@@ -1,14 +1,8 @@
-using Daldevel.RemoteDesktopManager.Business.SettingsData;
 using System;
 using RemoteDesktopManager.AddOn;
-using Daldevel.RemoteDesktopManager.Resources.Data;
-using Daldevel.Server.ApiWrapper.Model;
-using ScriptPermission = Daldevel.RemoteDesktopManager.Business.ScriptPermission;
 
 #if DEBUG
 using Daldevel.RemoteDesktopManager.Business;
-using PasswordManagerAccess;
-using Daldevel.Cloud.ApiWrapper.Model;
 #endif
 
 namespace Daldevel.RemoteDesktopManager.Managers

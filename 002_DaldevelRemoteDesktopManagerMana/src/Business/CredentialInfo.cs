@@ -1,0 +1,6 @@
+namespace RemoteDesktopManager.AddOn
+{
+    public class CredentialInfo
+    {
+    }
+}
