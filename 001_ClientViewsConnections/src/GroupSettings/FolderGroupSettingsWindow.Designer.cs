@@ -1,7 +1,6 @@
 using Client.Helpers;
 using Client.Views.Controls;
 using Gtk;
-using Business = Daldevel.RemoteDesktopManager.Business;
 
 namespace Client.Views.Connections.GroupSettings
 {
