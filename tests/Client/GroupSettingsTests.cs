@@ -19,7 +19,17 @@ namespace Tests.Client
             Select(editor, "cbCredentialSource", nameof(CredentialSourceMode.ConnectionCredentialVault));
             Find<Entry>(editor, "txtDomain").Text = "corp";
             Find<Entry>(editor, "txtUsername").Text = "admin";
-            Find<Entry>(editor, "txtPassword").Text = "s3cret";
+            var password = Find<Entry>(editor, "txtPassword");
+            RespondToNextDialog(ResponseType.Ok);
+            Find<Button>(editor, "butPasswordGenerator").Click();
+            Assert.Equal(16, password.Text.Length);
+            RespondToNextDialog(ResponseType.Cancel);
+            Find<Button>(editor, "butPasswordGenerator").Click();
+            Assert.Equal(16, password.Text.Length);
+            Assert.False(password.Visibility);
+            Find<Button>(editor, "butPasswordVisibility").Click();
+            Assert.True(password.Visibility);
+            password.Text = "s3cret";
             Assert.True(editor.Save());
 
             editor = Open(path, "Linux");
