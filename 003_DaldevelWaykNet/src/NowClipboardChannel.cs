@@ -152,7 +152,7 @@ namespace Daldevel.Wayk.Net
             return 1;
         }
 
-        void OnRecvFormatDataRspAsync(IntPtr formatdatarsp)
+        unsafe void OnRecvFormatDataRspAsync(IntPtr formatdatarsp)
         {
             NowClipboardFormatDataRspMsg dataRsp = Marshal.PtrToStructure<NowClipboardFormatDataRspMsg>(formatdatarsp);
             if (xselrsp == IntPtr.Zero)
@@ -178,22 +178,21 @@ namespace Daldevel.Wayk.Net
                     if (pendingIncr.buffer != IntPtr.Zero)
                     {
                         Marshal.FreeHGlobal(pendingIncr.buffer);
-                        pendingIncr.buffer = Marshal.AllocHGlobal((int)renderFormatSize);
-                        CopyMemory(renderFormatData, ref pendingIncr.buffer, renderFormatSize);
-                        pendingIncr.buffer_mem = renderFormatSize;
-                        pendingIncr.buffer_len = 0;
                     }
 
-                    pendingIncr.buffer_mem = 0;
+                    pendingIncr.buffer = Marshal.AllocHGlobal((int)renderFormatSize);
+                    CopyMemory(renderFormatData, ref pendingIncr.buffer, renderFormatSize);
+                    pendingIncr.buffer_mem = renderFormatSize;
                     pendingIncr.buffer_len = 0;
                     pendingIncr.status = (uint)NowClipboardIncrInfo.PendingIncrStatus.Send;
                     pendingIncr.window = xSelectionEvent.requestor;
                     pendingIncr.atom_property = xSelectionEvent.property;
                     pendingIncr.atom_target = xSelectionEvent.target;
+                    XSelectInput(display, xSelectionEvent.requestor, PROPERTY_CHANGE_MASK);
 
-                    IntPtr data = IntPtr.Zero;
+                    long size = renderFormatSize;
                     XChangeProperty(display, xSelectionEvent.requestor, (NativeLibX11.Atom)(long)xSelectionEvent.property,
-                        atom_incr, 8, (int)NativeLibX11.PropMode.Replace, data, 0);
+                        atom_incr, 32, (int)NativeLibX11.PropMode.Replace, new IntPtr(&size), 1);
                 }
                 else
                 {
@@ -398,7 +397,7 @@ namespace Daldevel.Wayk.Net
             IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NowClipboardFormatDataReqMsg)));
             Marshal.StructureToPtr(formatDataReq, ptr, false);
 
-            NowClipboardChannel_SendFormatDataRsp((IntPtr)this, ptr);
+            NowClipboardChannel_SendFormatDataReq((IntPtr)this, ptr);
             Marshal.FreeHGlobal(ptr);
         }
 
@@ -447,6 +446,7 @@ namespace Daldevel.Wayk.Net
                 SendFormatDataRsp(datarsp);
                 pendingIncr.status = (uint)NowClipboardIncrInfo.PendingIncrStatus.Done;
                 pendingIncr.buffer_len = 0;
+                Marshal.FreeHGlobal(pendingIncr.buffer);
                 pendingIncr.buffer = IntPtr.Zero;
                 XFree(data);
                 return;
@@ -463,6 +463,7 @@ namespace Daldevel.Wayk.Net
                 ulong newSize = pendingIncr.buffer_len + itemCount + remainingBytes;
                 IntPtr newBuffer = Marshal.AllocHGlobal((int)newSize);
                 Buffer.MemoryCopy(pendingIncr.buffer.ToPointer(), newBuffer.ToPointer(), newSize, pendingIncr.buffer_len);
+                Marshal.FreeHGlobal(pendingIncr.buffer);
                 pendingIncr.buffer_mem = newSize;
                 pendingIncr.buffer = newBuffer;
             }
@@ -480,7 +481,7 @@ namespace Daldevel.Wayk.Net
 
             offset = itemCount;
 
-            while (offset < remainingBytes)
+            while (remainingBytes > 0)
             {
                 XFlush(display);
 
@@ -500,8 +501,20 @@ namespace Daldevel.Wayk.Net
             XFlush(display);
         }
 
-        void IncrResponse()
+        unsafe void IncrResponse()
         {
+            ulong len = Math.Min(pendingIncr.buffer_mem - pendingIncr.buffer_len, (ulong)maxDataSize);
+            XChangeProperty(display, pendingIncr.window, (NativeLibX11.Atom)(long)pendingIncr.atom_property, (NativeLibX11.Atom)(long)pendingIncr.atom_target,
+                8, (int)NativeLibX11.PropMode.Replace, pendingIncr.buffer + (int)pendingIncr.buffer_len, (int)len);
+            XFlush(display);
+            pendingIncr.buffer_len += len;
+
+            if (len == 0)
+            {
+                pendingIncr.status = (uint)NowClipboardIncrInfo.PendingIncrStatus.Done;
+                Marshal.FreeHGlobal(pendingIncr.buffer);
+                pendingIncr.buffer = IntPtr.Zero;
+            }
         }
 
         void OnStart()
@@ -784,7 +797,6 @@ namespace Daldevel.Wayk.Net
                     if (dstFormatId > 0)
                     {
                         formatDataReq.formatId = dstFormatId;
-                        SendFormatDataReq(formatDataReq);
                         xSelectionEvent.property = req.property;
                         xSEvent.SelectionEvent = xSelectionEvent;
 
@@ -796,6 +808,7 @@ namespace Daldevel.Wayk.Net
                         xselrsp = Marshal.AllocHGlobal(Marshal.SizeOf(xSEvent));
                         Marshal.StructureToPtr(xSEvent, xselrsp, false);
                         sendSelectionNotify = false;
+                        SendFormatDataReq(formatDataReq);
                     }
                 }
             }
@@ -834,7 +847,7 @@ namespace Daldevel.Wayk.Net
             }
             else if (pendingIncr.status == (uint)NowClipboardIncrInfo.PendingIncrStatus.Send)
             {
-                if (xEvent.PropertyEvent.state == (int)NativeLibX11.PropertyNotification.Deleted)
+                if (xEvent.PropertyEvent.state == (int)NativeLibX11.PropertyNotification.Deleted && propEvent.window == pendingIncr.window)
                 {
                     IncrResponse();
                 }
@@ -856,9 +869,6 @@ namespace Daldevel.Wayk.Net
 
         void OnStop()
         {
-            WinPR_SetEvent(stopEvent);
-            thread.Join();
-
             if (stopEvent != IntPtr.Zero)
             {
                 WinPR_CloseHandle(stopEvent);
@@ -939,6 +949,7 @@ namespace Daldevel.Wayk.Net
             {
                 XConvertSelection(display, atom_clipboard, atom_targets,
                               atom_property, window, 0);
+                XFlush(display);
             }
         }
 
@@ -965,6 +976,8 @@ namespace Daldevel.Wayk.Net
 
         public override void Stop()
         {
+            WinPR_SetEvent(stopEvent);
+            thread?.Join();
             this.Uninitialize();
             onStop?.Invoke();
             NowClipboardChannel_Stop((IntPtr)this);
@@ -1047,6 +1060,7 @@ namespace Daldevel.Wayk.Net
             }
 
             XSelectInput(display, root_window, STRUCTURE_NOTIFY_MASK | PROPERTY_CHANGE_MASK);
+            XSelectInput(display, window, PROPERTY_CHANGE_MASK);
             XFixesSelectSelectionInput(display, root_window, atom_clipboard, 1);
 
             owner = XGetSelectionOwner(display, atom_clipboard);
