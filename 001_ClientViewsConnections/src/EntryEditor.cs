@@ -21,6 +21,13 @@ namespace Client
 
         public List<BaseConnectionSettingsView> Views { get; } = new List<BaseConnectionSettingsView>();
 
+        static EntryEditor()
+        {
+            // Glade list stores hold .NET objects in "GtkSharpValue" columns, a type that GtkSharp
+            // registers only on first use, so it is registered before any view is built.
+            _ = (GLib.GType)typeof(object);
+        }
+
         public EntryEditor(Connection connection, bool isNew, string selectedGroup, bool viewOnly)
         {
             this.connection = connection;
@@ -29,6 +36,12 @@ namespace Client
             Modal = true;
 
             var descriptor = ConnectionTypeDescriptor.Find(connection);
+            if (descriptor is DataEntryConnectionTypeDescriptor)
+            {
+                // An entry that is not new has its own folder selected.
+                Views.Add(new Views.Connections.DataEntrySettings.DataEntryGeneralSettingsView(connection, isNew ? selectedGroup : connection.Group));
+            }
+
             foreach (var type in typeof(EntryEditor).Assembly.GetTypes().Where(type => type.GetCustomAttribute<EditorForTypeDescriptorAttribute>()?.DescriptorType == descriptor.GetType()))
             {
                 Views.Add((BaseConnectionSettingsView)Activator.CreateInstance(type, connection));
@@ -41,7 +54,10 @@ namespace Client
                 Enum.TryParse(connection.CredentialConnectionID, out CredentialSourceMode current);
                 credentialSource.PopulateLocalized<CredentialSourceMode>(value => value == current);
                 credentialSource.Changed += (sender, args) => SignalCredentialSource(credentialSource);
-                ContentArea.PackStart(credentialSource, false, false, 6);
+                var credentialBox = new Box(Orientation.Horizontal, 6);
+                credentialBox.PackStart(new Label("Credentials"), false, false, 0);
+                credentialBox.PackStart(credentialSource, true, true, 0);
+                ContentArea.PackStart(credentialBox, false, false, 6);
                 SignalCredentialSource(credentialSource);
             }
 
@@ -114,6 +130,7 @@ namespace Client
 
             OptionChangeManager.Unregister(this);
             Destroy();
+            Dispose();
         }
     }
 }

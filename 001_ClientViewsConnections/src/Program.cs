@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
 
@@ -69,6 +70,8 @@ namespace Client
             else
             {
                 newConnection.Group = group ?? string.Empty;
+                // A data entry gets its name in its general view; another entry is named after its kind.
+                newConnection.Name = newConnection.ConnectionType == ConnectionType.DataEntry ? string.Empty : args[2];
             }
 
             return new EntryEditor(newConnection, true, group, false);

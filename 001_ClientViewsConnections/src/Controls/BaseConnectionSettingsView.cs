@@ -1,4 +1,5 @@
 using System;
+using Client.Views.Controls;
 using Gtk;
 
 namespace Client.Views.Connections
@@ -8,7 +9,7 @@ namespace Client.Views.Connections
     /// </summary>
     public abstract class BaseConnectionSettingsView : Container
     {
-        protected BaseConnectionSettingsView(IntPtr raw) : base(raw)
+        protected BaseConnectionSettingsView(IntPtr raw) : base(BuilderWidget.TakeOver(raw))
         {
         }
 

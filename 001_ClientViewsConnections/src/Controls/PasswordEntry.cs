@@ -14,7 +14,7 @@ namespace Client.Views.Controls
 
         public Connection TouchConnection { get; set; }
 
-        public PasswordEntry(IntPtr raw, Button visibilityButton = null) : base(raw)
+        public PasswordEntry(IntPtr raw, Button visibilityButton = null) : base(BuilderWidget.TakeOver(raw))
         {
             Visibility = false;
             if (visibilityButton is ToggleButton toggle)

@@ -10,7 +10,7 @@ namespace Client.Views.Controls
     {
         private bool revealed;
 
-        public PasswordVisibilityButton(IntPtr raw) : base(raw)
+        public PasswordVisibilityButton(IntPtr raw) : base(BuilderWidget.TakeOver(raw))
         {
             Image = Gtk.Image.NewFromIconName("view-reveal-symbolic", IconSize.Button);
             Clicked += (sender, args) =>

@@ -1,23 +1,14 @@
 using System;
 using System.Linq;
 using Client.Helpers;
-using Client.Tasks;
 using Client.Views.Controls;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Enumerations;
-using Daldevel.RemoteDesktopManager.Helpers;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Tasks;
-using Daldevel.RemoteDesktopManager.Tasks.MultiRdp;
-using Daldevel.RemoteDesktopManager.Utils;
 using Gtk;
 using Daldevel.Utils;
-using Daldevel.RemoteDesktopManager.DynamicConnectionManagers.CloudAssistant;
 using Newtonsoft.Json.Linq;
-using Client.Views.Wizard.Views;
 
 namespace Client.Views.Connections.DataEntrySettings
 {

@@ -3,14 +3,11 @@ using System.Linq;
 using System.Collections.Generic;
 using Client.Helpers;
 using Client.Views.Controls;
-using Client.Views.Wizard;
-using Client.Views.Wizard.Views;
 using Daldevel;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
-using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
 using Daldevel.Utils;
 

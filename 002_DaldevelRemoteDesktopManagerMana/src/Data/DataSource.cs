@@ -9,5 +9,13 @@ namespace Daldevel.RemoteDesktopManager.Data
     public class DataSource
     {
         public List<Connection> Connections { get; set; } = new List<Connection>();
+
+        /// <summary>
+        /// Whether sensitive properties must be resolved by the data source; the hide setting of
+        /// door codes is then fixed.
+        /// </summary>
+        public bool MustResolveSensitiveProperties { get; set; }
+
+        public UserSettings UserSettings { get; set; } = new UserSettings();
     }
 }

@@ -53,6 +53,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public abstract DataEntryConnectionType DataEntryConnectionType { get; }
 
+        /// <summary>
+        /// Whether an entry of this type can be shown in an external window; none of the types
+        /// here can by default.
+        /// </summary>
+        public bool SupportExternal { get; set; }
+
         public override bool Describes(Connection connection)
         {
             return base.Describes(connection) && connection.DataEntry.ConnectionTypeInfos.Any(typeInfo => typeInfo.DataEntryConnectionType == DataEntryConnectionType);
