@@ -66,10 +66,12 @@ namespace Tests.Client
         [Fact]
         public void TheNameIsRequiredAndANewEntryInAGroupIsLockedToIt()
         {
-            var editor = Open(NewDataSourcePath(), "--new", "DataEntryCreditCard", @"Bank\Cards");
+            var path = NewDataSourcePath();
+            var editor = Open(path, "--new", "DataEntryCreditCard", @"Bank\Cards");
             Assert.Equal(@"Bank\Cards", Active(editor, "cbFolderList"));
             Assert.False(Find<ComboBox>(editor, "cbFolderList").Sensitive);
             Assert.Equal(MsgResources.TheDataEntryNameIsRequired, Message(() => Assert.False(editor.Save())));
+            Assert.False(System.IO.File.Exists(path));
 
             Find<Entry>(editor, "txtName").Text = "Visa";
             Assert.True(editor.Save());
