@@ -3,7 +3,6 @@
 // as a path or file:// URL, and never makes a network call.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -27,11 +26,6 @@ namespace AuthAnvil.PasswordServer
         /// </summary>
         public List<PasswordServerCredential> GetCredentials(int organizationId, string user, string passcode, string listMode)
         {
-            if (!File.Exists(this.path))
-            {
-                throw new FileNotFoundException("The password server data file was not found: " + this.path);
-            }
-
             var data = XDocument.Load(this.path).Root;
             if (!String.IsNullOrEmpty(user) && !data.Elements("Account").Any(account => (int)account.Attribute("Organization") == organizationId && (string)account.Attribute("User") == user && (string)account.Attribute("Passcode") == passcode))
             {

@@ -19,17 +19,6 @@ namespace Tests.Client
 
         private static CredentialsConnection Saved() => DataSourceManager.GetCurrentDataSource().Connections.Single().Credentials;
 
-        /// <summary>
-        /// Saves (or clicks) expecting the one message it shows; gives the message's text.
-        /// </summary>
-        private static string Message(System.Func<bool> action)
-        {
-            string text = null;
-            RespondToNextDialog(ResponseType.Ok, dialog => text = ((MessageDialog)dialog).Text);
-            Assert.False(action());
-            return text;
-        }
-
         private static void FillOwnAccount(Widget editor)
         {
             Find<Entry>(editor, "txtServiceUrl").Text = "file://" + SampleServer();

@@ -15,15 +15,6 @@ namespace Tests.Client
 
         private static Connection Entry => DataSourceManager.GetCurrentDataSource().Connections.Single(entry => entry.ConnectionType == ConnectionType.DataEntry);
 
-        // The text of the message that the action shows.
-        private static string Message(System.Action action)
-        {
-            string text = null;
-            RespondToNextDialog(ResponseType.Ok, dialog => text = ((MessageDialog)dialog).Text);
-            action();
-            return text;
-        }
-
         private static string Active(Widget root, string comboName)
         {
             var combo = Find<ComboBox>(root, comboName);
@@ -70,7 +61,7 @@ namespace Tests.Client
             var editor = Open(path, "--new", "DataEntryCreditCard", @"Bank\Cards");
             Assert.Equal(@"Bank\Cards", Active(editor, "cbFolderList"));
             Assert.False(Find<ComboBox>(editor, "cbFolderList").Sensitive);
-            Assert.Equal(MsgResources.TheDataEntryNameIsRequired, Message(() => Assert.False(editor.Save())));
+            Assert.Equal(MsgResources.TheDataEntryNameIsRequired, Message(editor.Save));
             Assert.False(System.IO.File.Exists(path));
 
             Find<Entry>(editor, "txtName").Text = "Visa";
@@ -132,7 +123,7 @@ namespace Tests.Client
             var path = NewDataSourcePath();
             var editor = Open(path, "--new", "DataEntryCryptoColdStorage");
             Find<Entry>(editor, "txtName").Text = "Wallet";
-            Assert.Equal(MsgResources.PrivateKeyMustBeInWalletImportFormat, Message(() => Assert.False(editor.Save())));
+            Assert.Equal(MsgResources.PrivateKeyMustBeInWalletImportFormat, Message(editor.Save));
             Find<Entry>(editor, "txtWalletCode").Text = WIF;
             Assert.True(editor.Save());
 
@@ -141,7 +132,7 @@ namespace Tests.Client
             Assert.Equal(WIF, key.Text);
             // One character changed: bad checksum.
             key.Text = WIF.Replace('V', 'W');
-            Message(() => Assert.False(editor.Save()));
+            Message(editor.Save);
             Assert.Equal(WIF, Entry.DataEntry.CryptocurrencyStorage.PrivateKey);
         }
 

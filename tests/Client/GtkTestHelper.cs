@@ -61,8 +61,8 @@ namespace Tests.Client
         }
 
         /// <summary>
-        /// Answers the next dialog that is shown (a message before the editor) with the response, within a few seconds; gives
-        /// the dialog's text (for a message) to the callback first.
+        /// Answers the next dialog that is shown (a message before the editor) with the response,
+        /// within a few seconds; gives the dialog to the callback first.
         /// </summary>
         public static void RespondToNextDialog(ResponseType response, Action<Dialog> onShown = null)
         {
@@ -80,6 +80,25 @@ namespace Tests.Client
                 dialog.Respond(response);
                 return false;
             });
+        }
+
+        /// <summary>
+        /// The text of the message that the action shows.
+        /// </summary>
+        public static string Message(System.Action action)
+        {
+            string text = null;
+            RespondToNextDialog(ResponseType.Ok, dialog => text = ((MessageDialog)dialog).Text);
+            action();
+            return text;
+        }
+
+        /// <summary>
+        /// The text of the message that a refused save (or click) shows.
+        /// </summary>
+        public static string Message(Func<bool> action)
+        {
+            return Message(() => Assert.False(action()));
         }
     }
 }

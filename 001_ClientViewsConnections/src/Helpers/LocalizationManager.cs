@@ -19,7 +19,7 @@ namespace Client.Helpers
             /// </summary>
             public string GetTranslationWithNull(string key, CultureInfo culture)
             {
-                return string.IsNullOrEmpty(key) ? null : UIResources.ResourceManager.GetString(key, culture);
+                return UIResources.ResourceManager.GetString(key, culture);
             }
         }
     }
