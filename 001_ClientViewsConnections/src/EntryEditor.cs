@@ -7,6 +7,7 @@ using Client.Interfaces;
 using Client.Views.Connections;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
 
 namespace Client
@@ -76,7 +77,7 @@ namespace Client
             }
             else
             {
-                AddButton("Cancel", ResponseType.Cancel);
+                AddButton(UIResources.lblCancel, ResponseType.Cancel);
                 AddButton("OK", ResponseType.Ok);
             }
         }

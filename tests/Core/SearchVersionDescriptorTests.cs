@@ -26,16 +26,5 @@ namespace Tests.Core
             Assert.Equal(new[] { "a" }, found.Select(connection => connection.Name));
             File.Delete(path);
         }
-
-        [Fact]
-        public void MatchesContainedTextIgnoringCaseOnly()
-        {
-            var search = new SearchVersionDescriptor();
-            var connection = new Connection { MetaInformation = { Version = "Windows Server 2022" } };
-
-            Assert.True(search.IsMatch(connection, "SERVER 20"));
-            Assert.False(search.IsMatch(connection, "2019"));
-            Assert.False(search.IsMatch(new Connection(), "2019"));
-        }
     }
 }

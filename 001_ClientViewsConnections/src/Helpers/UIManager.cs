@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
+using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
 
 namespace Client.Helpers
@@ -46,7 +47,7 @@ namespace Client.Helpers
         /// </summary>
         public static string ShowPasswordGenerator(bool modal, Window parent = null)
         {
-            var dialog = new Dialog(string.Empty, parent ?? GetCurrentModalWindow(), modal ? DialogFlags.Modal : 0, "Generate", ResponseType.Apply, "Cancel", ResponseType.Cancel, "OK", ResponseType.Ok);
+            var dialog = new Dialog(string.Empty, parent ?? GetCurrentModalWindow(), modal ? DialogFlags.Modal : 0, "Generate", ResponseType.Apply, UIResources.lblCancel, ResponseType.Cancel, "OK", ResponseType.Ok);
             var entry = new Entry(RandomNumberGenerator.GetString(PASSWORD_CHARACTERS, 16)) { WidthChars = 32 };
             dialog.ContentArea.PackStart(entry, false, false, 6);
             dialog.ShowAll();

@@ -9,6 +9,7 @@ using Client.Helpers;
 using Daldevel.RemoteDesktopManager.AddOn;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using Gtk;
 
@@ -78,7 +79,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         public static bool ShowAzureKeyVaultMyAccountSettings()
         {
             var settings = DataSourceService.UserSettings;
-            var dialog = new Dialog(string.Empty, UIManager.GetCurrentModalWindow(), DialogFlags.Modal, "Cancel", ResponseType.Cancel, "OK", ResponseType.Ok);
+            var dialog = new Dialog(string.Empty, UIManager.GetCurrentModalWindow(), DialogFlags.Modal, UIResources.lblCancel, ResponseType.Cancel, "OK", ResponseType.Ok);
             var clientId = new Entry(settings.AzureKeyVaultClientID) { Name = "txtClientId" };
             var clientSecret = new Entry(settings.AzureKeyVaultClientSecret) { Name = "txtClientSecret", Visibility = false };
             dialog.ContentArea.PackStart(new Label("Client ID") { Xalign = 0 }, false, false, 3);
@@ -130,7 +131,7 @@ namespace Daldevel.RemoteDesktopManager.Kernel
         /// </summary>
         private static int ShowSelectList(IEnumerable<string> names)
         {
-            var dialog = new Dialog(string.Empty, UIManager.GetCurrentModalWindow(), DialogFlags.Modal, "Cancel", ResponseType.Cancel, "OK", ResponseType.Ok);
+            var dialog = new Dialog(string.Empty, UIManager.GetCurrentModalWindow(), DialogFlags.Modal, UIResources.lblCancel, ResponseType.Cancel, "OK", ResponseType.Ok);
             dialog.SetDefaultSize(320, 240);
             var store = new ListStore(typeof(string));
             names.ForEach(name => store.AppendValues(name));

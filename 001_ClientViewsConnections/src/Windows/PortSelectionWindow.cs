@@ -1,4 +1,5 @@
 using Client.Helpers;
+using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
 
 namespace Client.Windows
@@ -12,7 +13,7 @@ namespace Client.Windows
         private readonly SpinButton sbPort;
 
         public PortSelectionWindow(int defaultPort, int port)
-            : base("Port", UIManager.GetCurrentModalWindow(), DialogFlags.Modal, "Default", ResponseType.Accept, "Cancel", ResponseType.Cancel, "OK", ResponseType.Apply)
+            : base("Port", UIManager.GetCurrentModalWindow(), DialogFlags.Modal, "Default", ResponseType.Accept, UIResources.lblCancel, ResponseType.Cancel, "OK", ResponseType.Apply)
         {
             DefaultPort = defaultPort;
             sbPort = new SpinButton(0, 65535, 1) { Name = nameof(sbPort), Value = port, ActivatesDefault = true };

@@ -1,5 +1,3 @@
-using System;
-
 namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
@@ -8,8 +6,6 @@ namespace Daldevel.RemoteDesktopManager.Business
     /// </summary>
     public partial class Connection
     {
-        public string ID { get; set; } = Guid.NewGuid().ToString();
-
         public string Name { get; set; } = string.Empty;
 
         /// <summary>
