@@ -51,7 +51,7 @@ namespace Client
             OptionChangeManager.Register(this, Views.Cast<object>().ToList());
             if (Views.OfType<IOptionChangeAware>().Any())
             {
-                var credentialSource = new ComboBox { Name = "cbCredentialSource" };
+                var credentialSource = new ComboBox { Name = "cbCredentialSource", Sensitive = !viewOnly };
                 Enum.TryParse(connection.CredentialConnectionID, out CredentialSourceMode current);
                 credentialSource.PopulateLocalized<CredentialSourceMode>(value => value == current);
                 credentialSource.Changed += (sender, args) => SignalCredentialSource(credentialSource);
@@ -130,7 +130,6 @@ namespace Client
             }
 
             OptionChangeManager.Unregister(this);
-            Destroy();
             Dispose();
         }
     }

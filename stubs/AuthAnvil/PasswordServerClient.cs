@@ -21,13 +21,13 @@ namespace AuthAnvil.PasswordServer
         }
 
         /// <summary>
-        /// The credentials of the organisation under the list mode. An account given by its user
-        /// must exist in the organisation with that passcode; without a user none is checked.
+        /// The credentials of the organisation under the list mode, for an account that exists in
+        /// the organisation with that passcode; any other account is refused.
         /// </summary>
         public List<PasswordServerCredential> GetCredentials(int organizationId, string user, string passcode, string listMode)
         {
             var data = XDocument.Load(this.path).Root;
-            if (!String.IsNullOrEmpty(user) && !data.Elements("Account").Any(account => (int)account.Attribute("Organization") == organizationId && (string)account.Attribute("User") == user && (string)account.Attribute("Passcode") == passcode))
+            if (!data.Elements("Account").Any(account => (int)account.Attribute("Organization") == organizationId && (string)account.Attribute("User") == user && (string)account.Attribute("Passcode") == passcode))
             {
                 throw new UnauthorizedAccessException("The organization, user or passcode is not valid.");
             }

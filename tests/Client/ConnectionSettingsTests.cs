@@ -105,6 +105,9 @@ namespace Tests.Client
             Assert.Equal("Default", port.Label);
             ChoosePort(editor, "btnPort", ResponseType.Apply, 5900);
             Assert.Equal("Default", port.Label);
+            RespondToNextDialog(ResponseType.Apply, dialog => Find<SpinButton>(dialog, "sbPort").Text = string.Empty);
+            port.Click();
+            Assert.Equal("Default", port.Label);
             Assert.True(editor.Save());
             Assert.Equal(5900, Saved.VNC.Port);
         }

@@ -49,6 +49,23 @@ namespace Tests.Client
             editor = Open(path, AuthAnvil);
             Assert.Equal(("Database backup", "alice@example.com", false), (Find<Entry>(editor, "txtCredential").Text, Find<Entry>(editor, "txtEmail").Text, Find<CheckButton>(editor, "chkUseAccountSettings").Active));
             Assert.Equal("8d4e2a90-5c37-4f1b-a2e6-91c0b3d7e402", Saved().AuthAnvilPasswordServerPasswordGuid);
+
+            // With the account settings, the server and the account are the user's own.
+            editor = Open(NewDataSourcePath(), "--new", AuthAnvil);
+            Find<Entry>(editor, "txtCertificate").Text = "/tmp/client.pfx";
+            var browse = Find<Button>(editor, "btnCredentialBrowse");
+            Assert.Equal(MsgResources.TheServerUrlIsRequired, Message(browse.Click));
+            var settings = DataSourceService.UserSettings;
+            (settings.AuthAnvilPasswordServerWebUrl, settings.AuthAnvilPasswordServerOrganizationID, settings.AuthAnvilPasswordServerUsername, settings.AuthAnvilPasswordServerPassword) = (SampleServer(), 2, "bob@example.com", "bob-pass");
+            RespondToNextDialog(ResponseType.Cancel, dialog =>
+            {
+                var list = Find<TreeView>(dialog, "lstItems");
+                listed = new[] { list.Model.GetIterFirst(out TreeIter iter) ? (string)list.Model.GetValue(iter, 0) : null, list.Model.IterNext(ref iter) ? "more" : null };
+            });
+            browse.Click();
+            Assert.Equal(new[] { "Branch router", null }, listed);
+            settings.AuthAnvilPasswordServerPassword = "wrong";
+            Assert.Equal("The organization, user or passcode is not valid.", Message(browse.Click));
         }
 
         [Fact]

@@ -34,6 +34,7 @@ namespace Tests.Client
 
             editor = Open(path, "Linux");
             Assert.Equal("s3cret", Find<Entry>(editor, "txtPassword").Text);
+            Assert.False(Find<ComboBox>(Open(path, "Linux", "--view-only"), "cbCredentialSource").Sensitive);
             var connection = DataSourceManager.GetCurrentDataSource().Connections.Single();
             Assert.Equal((@"Servers\Linux", "corp", "admin"), (connection.Group, connection.HostDomain, connection.HostUserName));
         }

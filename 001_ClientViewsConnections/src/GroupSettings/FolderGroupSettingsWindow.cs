@@ -45,8 +45,7 @@ namespace Client.Views.Connections.GroupSettings
 
             connection.HostDomain = txtDomain.Text;
             connection.HostUserName = txtUsername.Text;
-            // Read from the password entry, which is not a plain Entry and so is not cleared by
-            // the loop above.
+            // Read from the password entry, which the loop above has emptied when it is disabled.
             connection.HostPassword = txtPassword.Password;
 
             return true;

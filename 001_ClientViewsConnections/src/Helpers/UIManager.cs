@@ -37,7 +37,6 @@ namespace Client.Helpers
         {
             var dialog = new MessageDialog(parent ?? GetCurrentModalWindow(), DialogFlags.Modal, type, ButtonsType.Ok, false, "{0}", message) { Title = title ?? string.Empty };
             dialog.Run();
-            dialog.Destroy();
             dialog.Dispose();
         }
 
@@ -59,7 +58,6 @@ namespace Client.Helpers
             }
 
             var password = response == (int)ResponseType.Ok ? entry.Text : null;
-            dialog.Destroy();
             dialog.Dispose();
             return password;
         }

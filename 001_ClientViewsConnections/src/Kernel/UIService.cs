@@ -55,9 +55,21 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             var entry = new CredentialEntry();
             entry.CredentialDynamicParameter.Value = credentials.AuthAnvilPasswordServerPasswordGuid;
             entry.CredentialDynamicParameter.Description = credentials.AuthAnvilPasswordServerCredentialName ?? string.Empty;
+
+            // With the account settings, the server and the account are the user's own.
+            var settings = DataSourceService.UserSettings;
+            var (url, organizationId, user, passcode) = credentials.UseMyAccountSettings
+                ? (settings.AuthAnvilPasswordServerWebUrl, settings.AuthAnvilPasswordServerOrganizationID, settings.AuthAnvilPasswordServerUsername, settings.AuthAnvilPasswordServerPassword)
+                : (credentials.AuthAnvilPasswordServerWebUrl, credentials.AuthAnvilPasswordServerOrganizationID, credentials.AuthAnvilPasswordServerUsername, credentials.AuthAnvilPasswordServerPassword);
+            if (string.IsNullOrEmpty(url))
+            {
+                UIManager.ShowErrorMessage(MsgResources.TheServerUrlIsRequired);
+                return entry;
+            }
+
             try
             {
-                var found = new PasswordServerClient(credentials.AuthAnvilPasswordServerWebUrl).GetCredentials(credentials.AuthAnvilPasswordServerOrganizationID, credentials.AuthAnvilPasswordServerUsername, credentials.AuthAnvilPasswordServerPassword, credentials.AuthAnvilPasswordServerListMode.ToString());
+                var found = new PasswordServerClient(url).GetCredentials(organizationId, user, passcode, credentials.AuthAnvilPasswordServerListMode.ToString());
                 var index = ShowSelectList(found.Select(credential => credential.Name));
                 if (index >= 0)
                 {
@@ -95,7 +107,6 @@ namespace Daldevel.RemoteDesktopManager.Kernel
                 settings.AzureKeyVaultClientSecret = clientSecret.Text;
             }
 
-            dialog.Destroy();
             dialog.Dispose();
             return saved;
         }
@@ -143,7 +154,6 @@ namespace Daldevel.RemoteDesktopManager.Kernel
             dialog.ShowAll();
 
             var index = dialog.Run() == (int)ResponseType.Ok && list.Selection.GetSelected(out TreeIter iter) ? store.GetPath(iter).Indices[0] : -1;
-            dialog.Destroy();
             dialog.Dispose();
             return index;
         }

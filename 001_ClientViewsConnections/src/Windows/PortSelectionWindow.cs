@@ -16,7 +16,14 @@ namespace Client.Windows
             : base("Port", UIManager.GetCurrentModalWindow(), DialogFlags.Modal, "Default", ResponseType.Accept, UIResources.lblCancel, ResponseType.Cancel, "OK", ResponseType.Apply)
         {
             DefaultPort = defaultPort;
-            sbPort = new SpinButton(0, 65535, 1) { Name = nameof(sbPort), Value = port, ActivatesDefault = true };
+            sbPort = new SpinButton(0, 65535, 1) { Name = nameof(sbPort), Value = port, ActivatesDefault = true, UpdatePolicy = SpinButtonUpdatePolicy.IfValid };
+            // Text that is not a port number (an emptied field too) is refused, so the previous port stays.
+            sbPort.Input += (sender, args) =>
+            {
+                var valid = int.TryParse(sbPort.Text, out var typed);
+                args.NewValue = typed;
+                args.RetVal = valid ? 1 : -1; // -1 is GTK_INPUT_ERROR
+            };
             DefaultResponse = ResponseType.Apply;
             ContentArea.PackStart(sbPort, false, false, 6);
             ShowAll();
