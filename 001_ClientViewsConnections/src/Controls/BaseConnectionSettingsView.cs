@@ -35,6 +35,9 @@ namespace Client.Views.Connections
             switch (widget)
             {
                 case SpinButton _:
+                case Button _:
+                case ComboBox _:
+                case TreeView _:
                     widget.Sensitive = false;
                     return;
                 case Entry entry:
@@ -42,11 +45,6 @@ namespace Client.Views.Connections
                     return;
                 case TextView textView:
                     textView.Editable = false;
-                    return;
-                case Button _:
-                case ComboBox _:
-                case TreeView _:
-                    widget.Sensitive = false;
                     return;
                 case Container container:
                     foreach (var child in container.Children)
