@@ -96,9 +96,12 @@ namespace Daldevel.Wayk.Net
             NowClipboardChannel ch = (NowClipboardChannel)(NowObject)ctx;
             if (ch == null) return 0;
 
-            ch.channelMre.Set();
-            ch.OnRecvFormatDataReqAsync(formatdatareq);
-            ch.channelMre.Reset();
+            lock (ch.channelMre)
+            {
+                ch.channelMre.Set();
+                ch.OnRecvFormatDataReqAsync(formatdatareq);
+                ch.channelMre.Reset();
+            }
 
             return 1;
         }
@@ -129,6 +132,7 @@ namespace Daldevel.Wayk.Net
                     formatSize = 0x00000000
                 };
                 SendFormatDataRsp(rspMsg);
+                return;
             }
 
             IntPtr data = IntPtr.Zero;
@@ -145,9 +149,12 @@ namespace Daldevel.Wayk.Net
             NowClipboardChannel ch = (NowClipboardChannel)(NowObject)ctx;
             if (ch == null) return 0;
 
-            ch.channelMre.Set();
-            ch.OnRecvFormatDataRspAsync(formatdatarsp);
-            ch.channelMre.Reset();
+            lock (ch.channelMre)
+            {
+                ch.channelMre.Set();
+                ch.OnRecvFormatDataRspAsync(formatdatarsp);
+                ch.channelMre.Reset();
+            }
 
             return 1;
         }
@@ -210,6 +217,7 @@ namespace Daldevel.Wayk.Net
 
             Marshal.FreeHGlobal(xEventPtr);
 
+            Marshal.FreeHGlobal(xselrsp);
             xselrsp = IntPtr.Zero;
             renderFormatData = IntPtr.Zero;
         }
@@ -224,9 +232,12 @@ namespace Daldevel.Wayk.Net
             NowClipboardChannel ch = (NowClipboardChannel)(NowObject)ctx;
             if (ch == null) return 0;
 
-            ch.channelMre.Set();
-            ch.RecvFormatListReqAsync(formatlistreq);
-            ch.channelMre.Reset();
+            lock (ch.channelMre)
+            {
+                ch.channelMre.Set();
+                ch.RecvFormatListReqAsync(formatlistreq);
+                ch.channelMre.Reset();
+            }
 
             return 1;
         }
@@ -549,9 +560,12 @@ namespace Daldevel.Wayk.Net
                 while (channelMre.IsSet)
                     ;
 
-                if (NowTie_WaitForSingleObject(x11Event, 0) == 0)
+                lock (channelMre)
                 {
-                    X11_CheckEventHandle();
+                    if (NowTie_WaitForSingleObject(x11Event, 0) == 0)
+                    {
+                        X11_CheckEventHandle();
+                    }
                 }
             }
         }
@@ -883,11 +897,13 @@ namespace Daldevel.Wayk.Net
             if (xselrsp != IntPtr.Zero)
             {
                 Marshal.FreeHGlobal(xselrsp);
+                xselrsp = IntPtr.Zero;
             }
 
             if (pendingIncr.buffer != IntPtr.Zero)
             {
                 Marshal.FreeHGlobal(pendingIncr.buffer);
+                pendingIncr.buffer = IntPtr.Zero;
             }
         }
 
@@ -1075,7 +1091,8 @@ namespace Daldevel.Wayk.Net
             }
 
             initialized = true;
-            stopEvent = NativeNow.WinPR_CreateEvent(IntPtr.Zero, true, false, IntPtr.Zero);
+            if (stopEvent == IntPtr.Zero)
+                stopEvent = NativeNow.WinPR_CreateEvent(IntPtr.Zero, true, false, IntPtr.Zero);
 
             onStart = OnStart;
         }
