@@ -39,8 +39,7 @@ namespace Client
             var descriptor = ConnectionTypeDescriptor.Find(connection);
             if (descriptor is DataEntryConnectionTypeDescriptor)
             {
-                // An entry that is not new has its own folder selected.
-                Views.Add(new Views.Connections.DataEntrySettings.DataEntryGeneralSettingsView(connection, isNew ? selectedGroup : connection.Group));
+                Views.Add(new Views.Connections.DataEntrySettings.DataEntryGeneralSettingsView(connection, selectedGroup));
             }
 
             foreach (var type in typeof(EntryEditor).Assembly.GetTypes().Where(type => type.GetCustomAttribute<EditorForTypeDescriptorAttribute>()?.DescriptorType == descriptor.GetType()))

@@ -115,6 +115,7 @@ namespace Tests.Client
         {
             var path = NewDataSourcePath();
             var editor = Open(path, "--new", Azure);
+            Find<Entry>(editor, "txtVaultUrl").Text = "https://vault.example/";
             Find<Entry>(editor, "txtClientId").Text = "app-id";
             Find<Entry>(editor, "txtClientSecret").Text = "app-secret";
             Find<Entry>(editor, "txtUsername").Text = "admin";
@@ -122,7 +123,7 @@ namespace Tests.Client
             Assert.True(editor.Save());
 
             editor = Open(path, Azure);
-            Assert.Equal(("app-id", "app-secret", "admin", "db-password"), (Find<Entry>(editor, "txtClientId").Text, Find<Entry>(editor, "txtClientSecret").Text, Find<Entry>(editor, "txtUsername").Text, Find<Entry>(editor, "txtSecret").Text));
+            Assert.Equal(("https://vault.example/", "app-id", "app-secret", "admin", "db-password"), (Find<Entry>(editor, "txtVaultUrl").Text, Find<Entry>(editor, "txtClientId").Text, Find<Entry>(editor, "txtClientSecret").Text, Find<Entry>(editor, "txtUsername").Text, Find<Entry>(editor, "txtSecret").Text));
         }
 
         [Fact]
@@ -144,7 +145,7 @@ namespace Tests.Client
         }
 
         [Fact]
-        public void AzureKeyVaultBrowseAsksForMissingAccountSettingsAndStopsAtTheUrl()
+        public void AzureKeyVaultBrowseAsksForMissingAccountSettingsAndTheVaultAtItsUrl()
         {
             var path = NewDataSourcePath();
             var editor = Open(path, "--new", Azure);
@@ -158,6 +159,9 @@ namespace Tests.Client
             });
             Find<Button>(editor, "btnBrowseSecret").Click();
             Assert.Equal(MsgResources.TheUrlIsRequired, message);
+
+            Find<Entry>(editor, "txtVaultUrl").Text = "https://localhost:1/";
+            Assert.Contains("localhost:1", Message(() => Find<Button>(editor, "btnBrowseSecret").Click()));
 
             Find<CheckButton>(editor, "chkPromptList").Active = true;
             Assert.True(editor.Save());

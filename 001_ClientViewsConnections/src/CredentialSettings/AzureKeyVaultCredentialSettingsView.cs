@@ -19,6 +19,7 @@ namespace Client.Views.Connections.CredentialSettings
     {
         #region Builder Widgets
 
+        [Gtk.Builder.Object] private readonly Gtk.Entry txtVaultUrl;
         [Gtk.Builder.Object] private readonly Gtk.CheckButton chkUseAccountSettings;
         [Gtk.Builder.Object] private readonly Gtk.Entry txtClientId;
         [Gtk.Builder.Object] private readonly Gtk.Entry txtUsername;
@@ -72,6 +73,7 @@ namespace Client.Views.Connections.CredentialSettings
                 this.txtClientSecret.Password = String.Empty;
             }
 
+            this.connection.Credentials.AzureKeyVaultUrl = this.txtVaultUrl.Text;
             this.connection.Credentials.AzureKeyVaultUseMyAccountSettings = this.chkUseAccountSettings.Active;
             this.connection.Credentials.AzureKeyVaultClientID = this.txtClientId.Text;
             this.connection.Credentials.AzureKeyVaultClientSecret = this.txtClientSecret.Password;
@@ -84,6 +86,7 @@ namespace Client.Views.Connections.CredentialSettings
 
         private void LoadSettings()
         {
+            this.txtVaultUrl.Text = this.connection.Credentials.AzureKeyVaultUrl;
             this.chkUseAccountSettings.Active = this.connection.Credentials.AzureKeyVaultUseMyAccountSettings;
             this.txtClientId.Text = this.connection.Credentials.AzureKeyVaultClientID;
             this.txtClientSecret.Password = this.connection.Credentials.AzureKeyVaultClientSecret;
@@ -94,9 +97,7 @@ namespace Client.Views.Connections.CredentialSettings
 
         private void OnBrowseSecret(object sender, System.EventArgs args)
         {
-            // url starts empty and is never assigned in this method, so the URL check below always
-            // shows its error and returns before the vault is queried.
-            string url = string.Empty, clientId= string.Empty, clientSecret= string.Empty;
+            string url = this.txtVaultUrl.Text, clientId= string.Empty, clientSecret= string.Empty;
 
             if (this.chkUseAccountSettings.Active)
             {

@@ -143,7 +143,7 @@ namespace Client.Views.Connections.DataEntrySettings
 				if (!group.EndsWith(connection.Name))
 				{
 					var iter = folderStore.AppendValues(group);
-					if (group == selectedGroup)
+					if (group == connection.Group)
 					{
 						cbFolderList.SetActiveIter(iter);
 					}

@@ -38,6 +38,11 @@ namespace Daldevel.RemoteDesktopManager.Business
         /// </summary>
         public bool PromptForCredential { get; set; }
 
+        /// <summary>
+        /// The vault whose secrets the entry lists.
+        /// </summary>
+        public string AzureKeyVaultUrl { get; set; } = string.Empty;
+
         public bool AzureKeyVaultUseMyAccountSettings { get; set; }
 
         public string AzureKeyVaultClientID { get; set; } = string.Empty;
