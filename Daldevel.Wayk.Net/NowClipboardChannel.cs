@@ -99,14 +99,14 @@ namespace Daldevel.Wayk.Net
             lock (ch.channelMre)
             {
                 ch.channelMre.Set();
-                ch.OnRecvFormatDataReqAsync(formatdatareq);
+                ch.RecvFormatDataReq(formatdatareq);
                 ch.channelMre.Reset();
             }
 
             return 1;
         }
 
-        void OnRecvFormatDataReqAsync(IntPtr formatdatareq)
+        void RecvFormatDataReq(IntPtr formatdatareq)
         {
             NowClipboardFormatDataReqMsg dataReq = Marshal.PtrToStructure<NowClipboardFormatDataReqMsg>(formatdatareq);
             uint localId = 0, nextId = 0;
@@ -120,7 +120,7 @@ namespace Daldevel.Wayk.Net
             }
 
             clientRequestedFormatId = localId;
-            clientRequestedFormatAtom = (NativeLibX11.Atom)XInternAtom(display, name, false);
+            clientRequestedFormatAtom = XInternAtom(display, name, false);
             if (clientRequestedFormatAtom == NativeLibX11.Atom.None)
             {
                 NowClipboardFormatDataRspMsg rspMsg = new NowClipboardFormatDataRspMsg
@@ -138,7 +138,7 @@ namespace Daldevel.Wayk.Net
             IntPtr data = IntPtr.Zero;
             uint len = 0;
             nextId = vClipboard.ConvertDataFormat(clientRequestedFormatId, IntPtr.Zero, 0, ref data, ref len);
-            NativeLibX11.Atom request_target = (NativeLibX11.Atom)XInternAtom(display, vClipboard.GetFormatName(nextId), false);
+            NativeLibX11.Atom request_target = XInternAtom(display, vClipboard.GetFormatName(nextId), false);
             XConvertSelection(display, atom_clipboard, request_target,
                     atom_property, window, 0);
             XFlush(display);
@@ -152,14 +152,14 @@ namespace Daldevel.Wayk.Net
             lock (ch.channelMre)
             {
                 ch.channelMre.Set();
-                ch.OnRecvFormatDataRspAsync(formatdatarsp);
+                ch.RecvFormatDataRsp(formatdatarsp);
                 ch.channelMre.Reset();
             }
 
             return 1;
         }
 
-        unsafe void OnRecvFormatDataRspAsync(IntPtr formatdatarsp)
+        unsafe void RecvFormatDataRsp(IntPtr formatdatarsp)
         {
             NowClipboardFormatDataRspMsg dataRsp = Marshal.PtrToStructure<NowClipboardFormatDataRspMsg>(formatdatarsp);
             if (xselrsp == IntPtr.Zero)
@@ -235,14 +235,14 @@ namespace Daldevel.Wayk.Net
             lock (ch.channelMre)
             {
                 ch.channelMre.Set();
-                ch.RecvFormatListReqAsync(formatlistreq);
+                ch.RecvFormatListReq(formatlistreq);
                 ch.channelMre.Reset();
             }
 
             return 1;
         }
 
-        void RecvFormatListReqAsync(IntPtr formatlistreq)
+        void RecvFormatListReq(IntPtr formatlistreq)
         {
             NowClipboardFormatListReqMsg formatListReq = Marshal.PtrToStructure<NowClipboardFormatListReqMsg>(formatlistreq);
             NowClipboardFormatListRspMsg formatListRsp = new NowClipboardFormatListRspMsg
@@ -484,7 +484,7 @@ namespace Daldevel.Wayk.Net
 
             if (data != IntPtr.Zero)
             {
-                Buffer.MemoryCopy(data.ToPointer(), incr.ToPointer(), (ulong)itemCount, (ulong)itemCount);
+                Buffer.MemoryCopy(data.ToPointer(), incr.ToPointer(), itemCount, itemCount);
                 pendingIncr.buffer_len += itemCount;
                 incr += (int)itemCount;
                 XFree(data);
@@ -501,7 +501,7 @@ namespace Daldevel.Wayk.Net
                     ref format, ref itemCount, ref remainingBytes, ref data);
 
                 offset += itemCount;
-                Buffer.MemoryCopy(data.ToPointer(), incr.ToPointer(), (ulong)itemCount, (ulong)itemCount);
+                Buffer.MemoryCopy(data.ToPointer(), incr.ToPointer(), itemCount, itemCount);
                 pendingIncr.buffer_len += itemCount;
                 incr += (int)itemCount;
 
@@ -552,7 +552,7 @@ namespace Daldevel.Wayk.Net
 
                 NowTie_WaitForMultipleObjects(count, events, false, 0xFFFFFFFF);
 
-                if (NowTie_WaitForSingleObject(stopEvent, 0) == 0)
+                if (NowTie_WaitForSingleObject(stopEvent, 0) == WAIT_OBJECT_0)
                 {
                     break;
                 }
@@ -562,7 +562,7 @@ namespace Daldevel.Wayk.Net
 
                 lock (channelMre)
                 {
-                    if (NowTie_WaitForSingleObject(x11Event, 0) == 0)
+                    if (NowTie_WaitForSingleObject(x11Event, 0) == WAIT_OBJECT_0)
                     {
                         X11_CheckEventHandle();
                     }
@@ -616,14 +616,14 @@ namespace Daldevel.Wayk.Net
 
         void ProcessXFixesSelectionNotifyEvent(XFixesSelectionNotifyEvent notify)
         {
-            if ((int)notify.subtype == X_FIXES_SELECTION_NOTIFY)
+            if (notify.subtype == X_FIXES_SELECTION_NOTIFY)
             {
                 if ((long)notify.selection != (long)atom_clipboard)
                 {
                     return;
                 }
 
-                if ((IntPtr)notify.owner == window)
+                if (notify.owner == window)
                 {
                     /* if we are the new clipboard owner, nothing to do */
                     return;
@@ -704,7 +704,7 @@ namespace Daldevel.Wayk.Net
                 uint dataConvSize = 0;
 
                 uint dstFormatId = vClipboard.ConvertDataFormat(clientRequestedFormatId, IntPtr.Zero, 0, ref dataConv, ref dataConvSize);
-                re_target = (NativeLibX11.Atom)XInternAtom(display, vClipboard.GetFormatName(dstFormatId), true);
+                re_target = XInternAtom(display, vClipboard.GetFormatName(dstFormatId), true);
 
                 XGetWindowProperty(display, window, atom_property, 0,
                     0, false, NativeLibX11.Atom.None, ref format_type, ref actualFormat,
@@ -926,7 +926,7 @@ namespace Daldevel.Wayk.Net
             var targets = new string[numItems];
             for (int i = 0; i < (int)numItems; i++)
             {
-                targets[i] = GetXAtomName((NativeLibX11.Atom)(ulong)ptrs[i]);
+                targets[i] = GetXAtomName((NativeLibX11.Atom)ptrs[i]);
             }
 
             XFree(data);
@@ -952,7 +952,7 @@ namespace Daldevel.Wayk.Net
 
             foreach (String format in targets)
             {
-                atoms.Add((NativeLibX11.Atom)XInternAtom(display, format, false));
+                atoms.Add(XInternAtom(display, format, false));
             }
 
             return atoms.ToArray();
@@ -1042,14 +1042,14 @@ namespace Daldevel.Wayk.Net
             x11Event = NativeNow.WinPR_CreateFileDescriptorEvent(IntPtr.Zero, false, false, xfds, 1);
             root_window = XRootWindow(display, XDefaultScreen(display));
 
-            atom_incr = (NativeLibX11.Atom)XInternAtom(display, "INCR", false);
+            atom_incr = XInternAtom(display, "INCR", false);
 
             pendingIncr.status = (uint)NowClipboardIncrInfo.PendingIncrStatus.None;
-            atom_targets = (NativeLibX11.Atom)XInternAtom(display, "TARGETS", false);
-            atom_timestamp = (NativeLibX11.Atom)XInternAtom(display, "TIMESTAMP", false);
-            atom_clipboard = (NativeLibX11.Atom)XInternAtom(display, "CLIPBOARD", false);
-            atom_property = (NativeLibX11.Atom)XInternAtom(display, "_NOW_CLIPBOARD_SERVER", false);
-            atom_identity = (NativeLibX11.Atom)XInternAtom(display, "_NOW_CLIPBOARD_SERVER_ID", false);
+            atom_targets = XInternAtom(display, "TARGETS", false);
+            atom_timestamp = XInternAtom(display, "TIMESTAMP", false);
+            atom_clipboard = XInternAtom(display, "CLIPBOARD", false);
+            atom_property = XInternAtom(display, "_NOW_CLIPBOARD_SERVER", false);
+            atom_identity = XInternAtom(display, "_NOW_CLIPBOARD_SERVER_ID", false);
 
             if (XFixesQueryExtension(display, ref xfixes_event_base, ref xfixes_error_base))
             {
@@ -1083,11 +1083,11 @@ namespace Daldevel.Wayk.Net
 
             XFlush(display);
 
-            maxDataSize = (long)XExtendedMaxRequestSize(display) / 4;
+            maxDataSize = XExtendedMaxRequestSize(display) / 4;
             
             if (maxDataSize <= 0)
             {
-                maxDataSize = (long)XMaxRequestSize(display) / 4;
+                maxDataSize = XMaxRequestSize(display) / 4;
             }
 
             initialized = true;
