@@ -10,7 +10,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
     public class SearchVersionDescriptor : SearchTextDescriptor
     {
         public SearchVersionDescriptor()
-            : base()
         {
             this.SearchItemType = SearchItemType.Version;
         }

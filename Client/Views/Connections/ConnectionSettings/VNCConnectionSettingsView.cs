@@ -144,8 +144,7 @@ namespace Client.Views.Connections.ConnectionSettings
 
             if (cbAlt.GetActiveIter(out iter))
             {
-                var value = cbAlt.Model.GetValue(iter, 1);
-                connection.VNC.AltKeySymbol = (VNCKeySymbol)value;
+                connection.VNC.AltKeySymbol = (VNCKeySymbol) cbAlt.Model.GetValue(iter, 1);
             }
 
             if (cbControl.GetActiveIter(out iter))
@@ -232,13 +231,13 @@ namespace Client.Views.Connections.ConnectionSettings
 
             // Apply stores the entered port, Accept resets to the default; any other response
             // leaves the port unchanged.
-            var r = portWindow.Run();
-            if (r == (int) ResponseType.Apply)
+            var response = portWindow.Run();
+            if (response == (int) ResponseType.Apply)
             {
                 port = portWindow.Port;
                 btnPort.Label = port == DEFAULT_PORT ? defaultLabel : port.ToString();
             }
-            else if (r == (int) ResponseType.Accept)
+            else if (response == (int) ResponseType.Accept)
             {
                 port = portWindow.DefaultPort;
                 btnPort.Label = defaultLabel;

@@ -161,13 +161,13 @@ namespace Client.Views.Connections.ConnectionSettings
 
             // Apply stores the entered port, Accept resets it to 0 (default), and any other
             // response changes nothing.
-            var r = portWindow.Run();
-            if (r == (int) ResponseType.Apply)
+            var response = portWindow.Run();
+            if (response == (int) ResponseType.Apply)
             {
                 port = portWindow.Port;
                 butPort.Label = port == DEFAULT_PORT ? defaultLabel : port.ToString();
             }
-            else if (r == (int) ResponseType.Accept)
+            else if (response == (int) ResponseType.Accept)
             {
                 port = portWindow.DefaultPort;
                 butPort.Label = defaultLabel;

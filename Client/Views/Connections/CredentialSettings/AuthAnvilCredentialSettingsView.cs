@@ -164,7 +164,7 @@ namespace Client.Views.Connections.CredentialSettings
         /// partial = true skips the chosen-credential check, so the server details can be validated
         /// before a credential is picked. Checks run in order and stop at the first error shown.
         /// </summary>
-        private bool ValidateSettings(bool @partial = false)
+        private bool ValidateSettings(bool partial = false)
         {
             if (!this.chkUseAccountSettings.Active && String.IsNullOrEmpty(this.txtServiceUrl.Text))
             {

@@ -50,7 +50,7 @@ namespace Client.Views.Connections.DataEntrySettings
 
 		#endregion
 
-		#region Inner Class
+		#region Builder Widgets
 		[Gtk.Builder.Object]
 		private readonly Entry txtCardOwner;
 		[Gtk.Builder.Object]

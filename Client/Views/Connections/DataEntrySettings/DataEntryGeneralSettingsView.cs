@@ -30,7 +30,7 @@ namespace Client.Views.Connections.DataEntrySettings
 
 		#endregion
 
-		#region Inner Class
+		#region Builder Widgets
 
 		private Connection Connection { get; }
 		[Gtk.Builder.Object]
@@ -106,9 +106,8 @@ namespace Client.Views.Connections.DataEntrySettings
 			if (!cbFolderList.GetActiveIter(out TreeIter folderIter))
 				return false;
 			var group = cbFolderList.Model.GetValue(folderIter, 0) as string;
-			// Both branches give the same value. An empty string means the root folder, which is
-			// the blank row added in LoadGroups.
-			Connection.Group = (group == string.Empty) ? string.Empty : group;
+			// An empty string means the root folder, which is the blank row added in LoadGroups.
+			Connection.Group = group;
 
 			return true;
 		}
@@ -166,8 +165,7 @@ namespace Client.Views.Connections.DataEntrySettings
 			var supportExternal = false;
 			foreach (var typeInfo in Connection.DataEntry.ConnectionTypeInfos)
 			{
-				var external = DataEntryConnectionTypeManager.Find(typeInfo.DataEntryConnectionType, typeInfo.SubConnectionType).SupportExternal;
-				if (external)
+				if (DataEntryConnectionTypeManager.Find(typeInfo.DataEntryConnectionType, typeInfo.SubConnectionType).SupportExternal)
 				{
 					supportExternal = true;
 					break;
@@ -192,9 +190,8 @@ namespace Client.Views.Connections.DataEntrySettings
 		{
 			if (!cbDisplayMode.GetActiveIter(out TreeIter iter))
 				return;
-			// A monitor only applies when the display mode is not External. Column 1 is
-			// COLUMN_ENUM.
-			cbDisplayMonitor.Sensitive = (ConnectionDisplayMode)this.displayStore.GetValue(iter, 1) != ConnectionDisplayMode.External;
+			// A monitor only applies when the display mode is not External.
+			cbDisplayMonitor.Sensitive = (ConnectionDisplayMode)this.displayStore.GetValue(iter, COLUMN_ENUM) != ConnectionDisplayMode.External;
 		}
 		#endregion
 	}

@@ -31,7 +31,7 @@ namespace Client.Views.Connections.DataEntrySettings
 
 		#endregion
 
-		#region Inner Class
+		#region Builder Widgets
 
 		[Gtk.Builder.Object]
 		private readonly TreeView tvCodes;

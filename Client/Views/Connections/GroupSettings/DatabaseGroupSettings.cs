@@ -38,14 +38,14 @@ namespace Client.Views.Connections.GroupSettings
         {
             // Nothing is written when no row is active, so the stored data source type stays as it
             // was; column 1 of the model holds the enum value.
-            if (cbDataSource.GetActiveIter(out TreeIter iterds))
+            if (cbDataSource.GetActiveIter(out TreeIter dataSourceIter))
             {
-                connection.GroupDetails.DataSourceType = (ConnectionStringDataSourceType)cbDataSource.Model.GetValue(iterds, 1);
+                connection.GroupDetails.DataSourceType = (ConnectionStringDataSourceType)cbDataSource.Model.GetValue(dataSourceIter, 1);
             }
 
-            if (cbDataProvider.GetActiveIter(out TreeIter iterdp))
+            if (cbDataProvider.GetActiveIter(out TreeIter dataProviderIter))
             {
-                connection.GroupDetails.DataProviderType = (ConnectionStringDataProviderType)cbDataProvider.Model.GetValue(iterdp, 1);
+                connection.GroupDetails.DataProviderType = (ConnectionStringDataProviderType)cbDataProvider.Model.GetValue(dataProviderIter, 1);
             }
 
             // The connection string is always overwritten, including with an empty value.
