@@ -584,7 +584,7 @@ namespace Daldevel.Wayk.Net
 
         unsafe void ProcessXEvent(XEvent xEvent)
         {
-            if ((int)xEvent.type == xfixes_event_base)
+            if ((int)xEvent.type == xfixes_event_base + X_FIXES_SELECTION_NOTIFY)
             {
                 XFixesSelectionNotifyEvent notify = *((XFixesSelectionNotifyEvent*)&xEvent);
                 ProcessXFixesSelectionNotifyEvent(notify);
@@ -616,7 +616,7 @@ namespace Daldevel.Wayk.Net
 
         void ProcessXFixesSelectionNotifyEvent(XFixesSelectionNotifyEvent notify)
         {
-            if (notify.subtype == X_FIXES_SELECTION_NOTIFY)
+            if (notify.subtype == X_FIXES_SELECTION_OWNER_NOTIFY)
             {
                 if ((long)notify.selection != (long)atom_clipboard)
                 {
